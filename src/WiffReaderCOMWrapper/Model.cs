@@ -175,7 +175,7 @@ namespace WiffReaderCOMWrapper
 
         public void getSelectedScansData(string theOutputFilePath, string theSelScansFileLocation, int theTotalScansCount, bool isPrecursorFilter, bool isNewTOFWiff_File)
         {
-            var numbers = File.ReadAllLines(theSelScansFileLocation).Select(int.Parse).ToList();
+            var numbers = new HashSet<int>(File.ReadAllLines(theSelScansFileLocation).Select(int.Parse));
             WriteScans(theOutputFilePath, (e, n, s) => n < theTotalScansCount && numbers.Contains(n) && (!isPrecursorFilter || s.ParentMZ > 0),
                 s => isNewTOFWiff_File ? Lines(new PeakFinder().FindPeaks(s)) : Lines(s));
         }
